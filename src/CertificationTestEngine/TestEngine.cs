@@ -20,6 +20,11 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
 {
     public class TestEngine : ITestEngine
     {
+        /// <summary>
+        /// Name of the setup step of a suite in the test log.
+        /// </summary>
+        public const string TestSetupStr = "Test Setup";
+
         public readonly string SessionName;
 
         public delegate void PingStartedDelegate(object sender, PingStatistics stats);
@@ -228,7 +233,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
 
             foreach (string assemblyToCopy in File.ReadAllLines(openCvAssemblyDependenciesFile).Where(i => !i.StartsWith("//")))
             {
-                string source = Path.Combine(@"..\", assemblyToCopy);
+                string source = Path.Combine("..", assemblyToCopy);
                 string target = Path.Combine(Directory.GetCurrentDirectory(), assemblyToCopy);
                 try
                 {
@@ -503,16 +508,16 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
         {
             switch (eventInfo.EventType)
             {
-                case TestSuiteEventType.BEGIN:
+                case TestSuiteEventType.EvtCreate:
                     TestSuiteStarted?.Invoke(this, eventInfo.Info);
                     break;
 
-                case TestSuiteEventType.COMPLETED:
+                case TestSuiteEventType.EvtEndTestSuite:
                     TestSuiteCompleted?.Invoke(this, eventInfo.Info);
                     break;
 
-                case TestSuiteEventType.ERROR:
-                case TestSuiteEventType.ABORT:
+                case TestSuiteEventType.EvtSetupFail:
+                case TestSuiteEventType.EvtTestsStopped:
                     TestSuiteFailedDelegate?.Invoke(testSuite, eventInfo.Info);
                     break;
             }
@@ -526,7 +531,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
         {
             switch (eventInfo.EventType)
             {
-                case TestEventType.BEGIN:
+                case TestEventType.EvtTestStarted:
                     TestStarted?.Invoke(this, eventInfo.Details);
                     break;
             }
@@ -540,22 +545,22 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
         {
             switch (result.Status)
             {
-                case ResultStatus.PASSED:
+                case ResultStatus.Success:
                     Statistics.IncrementTestsPassed();
                     break;
-                case ResultStatus.PASSED_WITH_WARNINGS:
+                case ResultStatus.SuccessWithWarnings:
                     Statistics.IncrementTestsPassedWithWarnings(result.SuiteName, result.Name);
                     break;
-                case ResultStatus.PASSED_WITH_RETRIES:
+                case ResultStatus.SuccessWithRetries:
                     Statistics.IncrementTestsPassedWithRetries(result.SuiteName, result.Name);
                     break;
-                case ResultStatus.NOT_SUPPORTED:
+                case ResultStatus.NotSupported:
                     Statistics.IncrementTestsNotSupported();
                     break;
-                case ResultStatus.FAILED:
+                case ResultStatus.Failure:
                     Statistics.IncrementTestsFailed(result.SuiteName, result.Name);
                     break;
-                case ResultStatus.STOPPED:
+                case ResultStatus.Cancelled:
                     Statistics.IncrementTestsStopped();
                     break;
             }

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Lantedor.Media.Common;
 using Lantedor.UnitCertificationTool.ManagedOnlyUtils;
 #endif
-using Lantedor.UnitCertificationTool.PTZ;
 using Lantedor.UnitCertificationTool.Utils;
 using Lantedor.UnitCertificationTool.Utils.Logging;
 using Lantedor.VideoSurveillance.Common;
@@ -65,7 +64,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
                     break;
                 case TestSuiteEventType.EvtSetupSuccessful:
                     m_suiteDetails.AppendLine(eventInfo.Info);
-                    m_engine.Logger.LogTestSuiteSetupEvent(TestEngine.TestSetupStr, ResultStatus.Passed, m_suiteDetails.ToString(), 0);
+                    m_engine.Logger.LogTestSuiteSetupEvent(TestEngine.TestSetupStr, ResultStatus.Success, m_suiteDetails.ToString(), 0);
                     m_suiteDetails?.Clear();
                     break;
                 case TestSuiteEventType.EvtEndTestSuite:
@@ -84,16 +83,16 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
                     {
                         var details = m_suiteDetails != null && m_suiteDetails.Length > 0 ? m_suiteDetails.ToString() : string.Empty;
                         eventInfo.Info = details;
-                        m_engine.Logger.LogTestSuiteSetupEvent(TestEngine.TestSetupStr, ResultStatus.Failed, details, m_engine.Statistics.GetCurrentTestNumber());
-                        SetTestsTo(testSuite, ResultStatus.Failed, details);
+                        m_engine.Logger.LogTestSuiteSetupEvent(TestEngine.TestSetupStr, ResultStatus.Failure, details, m_engine.Statistics.GetCurrentTestNumber());
+                        SetTestsTo(testSuite, ResultStatus.Failure, details);
                         m_suiteDetails?.Clear();
                         break;
                     }
                 case TestSuiteEventType.EvtSetupError:
                     {
                         var details = m_suiteDetails != null && m_suiteDetails.Length > 0 ? m_suiteDetails.ToString() : string.Empty;
-                        m_engine.Logger.LogTestSuiteSetupEvent(TestEngine.TestSetupStr, ResultStatus.Passed, details, m_engine.Statistics.GetCurrentTestNumber());
-                        SetTestsTo(testSuite, ResultStatus.Passed, details);
+                        m_engine.Logger.LogTestSuiteSetupEvent(TestEngine.TestSetupStr, ResultStatus.Success, details, m_engine.Statistics.GetCurrentTestNumber());
+                        SetTestsTo(testSuite, ResultStatus.Success, details);
                         m_suiteDetails?.Clear();
                         break;
                     }
@@ -130,7 +129,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
                     };
 
                     m_engine.ProcessTestResults(tResult, cts.Token);
-                    var additionalInformation = status == ResultStatus.Failed ? $"Test suite failed{Environment.NewLine}" : $"Test suite not supported{Environment.NewLine}";
+                    var additionalInformation = status == ResultStatus.Failure ? $"Test suite failed{Environment.NewLine}" : $"Test suite not supported{Environment.NewLine}";
                     var testDetails = suiteDetails.Insert(0, additionalInformation);
                     tResult.Details += testDetails;
                     m_engine.Logger.EndCurrentTestCase(desc.Name, desc.Description, m_engine.Statistics.GetCurrentTestNumber(), tResult.Status, tResult.ElapsedTime.TotalSeconds, append: true);
@@ -343,12 +342,12 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
                     result.Name = testName;
                     result.SuiteName = testSuiteName;
                     m_engine.SetProgress(testName + " Completed", 100);
-                    result.Status = cancellationToken.IsCancellationRequested ? ResultStatus.Interrupted : ResultStatus.Failed;
+                    result.Status = cancellationToken.IsCancellationRequested ? ResultStatus.Cancelled : ResultStatus.Failure;
                 }
 
                 if (result.IsTestSuccessfulWithoutRetry() && triesCount > 1)
                 {
-                    result.Status = ResultStatus.Flaky;
+                    result.Status = ResultStatus.SuccessWithRetries;
                 }
 
                 var testEndTime = DateTime.Now;
@@ -356,12 +355,12 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
 
                 if (cancellationToken.IsCancellationRequested)
                 {
-                    result.Status = ResultStatus.Interrupted;
+                    result.Status = ResultStatus.Cancelled;
                 }
 
-                if (result.Status == ResultStatus.Inconclusive)
+                if (result.Status == ResultStatus.NotAvailable)
                 {
-                    result.Status = ResultStatus.Failed;
+                    result.Status = ResultStatus.Failure;
                 }
 
                 m_engine.ProcessTestResults(result, cancellationToken);
@@ -378,7 +377,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
             }
 
             var sb = new StringBuilder();
-            if (e is GUCTException)
+            if (e is LORRARIXException)
             {
                 sb.AppendLine("FAILURE: " + e.Message);
             }
@@ -529,7 +528,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
         /// the name of the current test suite.
         /// </summary>
         /// <returns></returns>
-        public TestResult BuildTestResult(ResultStatus status = ResultStatus.Passed)
+        public TestResult BuildTestResult(ResultStatus status = ResultStatus.Success)
         {
             return new TestResult(GetTestSuiteNameAttribute(), GetTestDescription()) { Status = status };
         }
@@ -561,7 +560,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
         /// <returns>True if the suite should be interrupted</returns>
         protected bool MustBeInterrupted(AbsTestResult result)
         {
-            return InterruptAtFirstError && result.Status == ResultStatus.Failed;
+            return InterruptAtFirstError && result.Status == ResultStatus.Failure;
         }
 
         protected bool GuidIsEmpty(Guid unitGuid)

@@ -10,6 +10,7 @@ using ThreadTask = System.Threading.Tasks.Task;
 namespace Lantedor.UnitCertificationTool.CertificationTestEngine
 {
 	/// <summary>Test Suite for Connectivity</summary>
+	[TestSuiteDescription(Name = "Connectivity", Description = "Test Suite for Connectivity")]
 	public class BasicConnectivityTestSuite : CameraTestSuite
 	{
     #region Constants
@@ -37,9 +38,10 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
 
     /// <summary>This test checks if the device responds to Http requests.</summary>
     /// <returns></returns>
-    public async Task<AbsTestResult> ValidateConnectivity()
+    [TestDescription(Name = "Validate Connectivity", Description = "This test checks if the device responds to Http requests.")]
+    public async Task<AbsTestResult> ValidateConnectivity(CancellationToken cancellationToken)
 		{
-      TestResult res = new TestResult();
+      TestResult res = BuildTestResult();
       HttpClient httpClient = new HttpClient(m_engine.GetUnitConfig().IPAddress, m_engine.GetUnitConfig().HttpPort, m_engine.GetUnitConfig().UserName, m_engine.GetUnitConfig().Password, m_engine.GetUnitConfig().UseHttps, m_engine.GetUnitConfig().HttpsPort, m_engine.AcceptSelfSignedCertificate);
 
       string cgi = GET_PARAMETER_CGI;

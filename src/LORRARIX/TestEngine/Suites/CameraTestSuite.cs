@@ -94,7 +94,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
       }
       filter = filter.Replace("<ip>", m_engine.GetUnitConfig().IPAddress);
 
-      string traceDirectory = TestOptions.Instance.NetworkTracesSaveLocation + "\\" + m_engine.SessionName;
+      string traceDirectory = Path.Combine(TestOptions.Instance.NetworkTracesSaveLocation, m_engine.SessionName);
       Directory.CreateDirectory(traceDirectory);
 
       string tracePath;
@@ -103,7 +103,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
       {
         string suiteName = CleanTestSuiteName(GetTestSuiteNameAttribute());
         testName = CleanTestSuiteName(testName);
-        tracePath = traceDirectory + "\\" + suiteName.Replace(" ", "").Replace("Suite", "") + "_" + testName + (index > 0 ? " (" + index + ")" : "") + ".pcap";
+        tracePath = Path.Combine(traceDirectory, suiteName.Replace(" ", "").Replace("Suite", "") + "_" + testName + (index > 0 ? " (" + index + ")" : "") + ".pcap");
         index++;
         cancellationToken.ThrowIfCancellationRequested();
       } while (File.Exists(tracePath));

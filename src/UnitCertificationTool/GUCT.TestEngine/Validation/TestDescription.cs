@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Lantedor.UnitCertificationTool.Utils;
 
 namespace Lantedor.UnitCertificationTool.CertificationTestEngine

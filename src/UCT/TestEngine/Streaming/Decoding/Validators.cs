@@ -46,7 +46,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine.Decoding
             }
             else if (!(streamValues.IsValid && expectedStreamValues.IsValid))
             {
-                res.Status = ResultStatus.Warning;
+                res.Status = ResultStatus.SuccessWithWarnings;
                 testOutput.AppendLine("WARNING: Stream values are flagged as invalid. This seems like an internal error." +
                                          " MeasuredValues: " + streamValues.GetInvalidationDetails() +
                                          ". ExpectedValues: " + expectedStreamValues.GetInvalidationDetails());
@@ -83,12 +83,12 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine.Decoding
                     testOutput.AppendLine("WARNING: expected " + CUSTOM + ".");
 
                     // Update validation result for PASSED-FAILED only (do not go below Warning)
-                    res.Status = res.Status > ResultStatus.Warning ? ResultStatus.Warning : res.Status;
+                    res.Status = res.Status > ResultStatus.SuccessWithWarnings ? ResultStatus.SuccessWithWarnings : res.Status;
                 }
                 else if (!AreResolutionMatching(expectedStreamValues.GetResolutionString(),
                                                 streamValues.GetResolutionString(),
                                                 string.Equals(expectedStreamValues.GetEncodingTypeString(),
-                                                              EncodingType.Mjpeg.ToString(),
+                                                              EncodingType.MJpeg.ToString(),
                                                               StringComparison.OrdinalIgnoreCase)))
                 {
                     if (IsResolutionAcceptable(streamValues.GetResolutionString(),
@@ -103,7 +103,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine.Decoding
                                      expectedStreamValues.GetResolutionString());
 
                         // Update validation result for PASSED-FAILED only (do not go below Warning)
-                        res.Status = res.Status > ResultStatus.Warning ? ResultStatus.Warning : res.Status;
+                        res.Status = res.Status > ResultStatus.SuccessWithWarnings ? ResultStatus.SuccessWithWarnings : res.Status;
                     }
                 }
                 else
@@ -126,7 +126,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine.Decoding
                                                  Math.Round(expectedStreamValues.GetFrameRate(), 2)));
 
                     // Update validation result for PASSED-FAILED only (do not go below Warning)
-                    res.Status = res.Status > ResultStatus.Warning ? ResultStatus.Warning : res.Status;
+                    res.Status = res.Status > ResultStatus.SuccessWithWarnings ? ResultStatus.SuccessWithWarnings : res.Status;
                 }
                 else
                 {
@@ -155,7 +155,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine.Decoding
                                                          Math.Round(expectedStreamValues.GetGopSize(), 1)));
 
                             // Update validation result for PASSED-FAILED only (do not go below Warning)
-                            res.Status = res.Status > ResultStatus.Warning ? ResultStatus.Warning : res.Status;
+                            res.Status = res.Status > ResultStatus.SuccessWithWarnings ? ResultStatus.SuccessWithWarnings : res.Status;
                         }
                     }
                     else //gop size is not configurable, we don't have target to compare
@@ -186,7 +186,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine.Decoding
                                                                     Math.Round(expectedStreamValues.GetBitRate(), 3)));
 
                             // Update validation result for PASSED-FAILED only (do not go below Warning)
-                            res.Status = res.Status > ResultStatus.Warning ? ResultStatus.Warning : res.Status;
+                            res.Status = res.Status > ResultStatus.SuccessWithWarnings ? ResultStatus.SuccessWithWarnings : res.Status;
                         }
                     }
                     else //Bitrate is not configurable
@@ -208,7 +208,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine.Decoding
                     {
                         testOutput.AppendLine("WARNING: No rekey command was attempted. Consider changing the SrtpKeyRotationDelay.");
                         // Update validation result for PASSED-FAILED only (do not go below Warning)
-                        res.Status = res.Status > ResultStatus.Warning ? ResultStatus.Warning : res.Status;
+                        res.Status = res.Status > ResultStatus.SuccessWithWarnings ? ResultStatus.SuccessWithWarnings : res.Status;
                     }
 
                     // 1 first key + rekey
@@ -221,7 +221,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine.Decoding
                     {
                         testOutput.AppendLine("WARNING: " + string.Format("Encryption key didn't change for at " +
                             "least one re-key attempt. Rekey attemps: {0}, keys in the stream: {1}.", rekeyAttemptCount, keysCount));
-                        res.Status = res.Status > ResultStatus.Warning ? ResultStatus.Warning : res.Status;
+                        res.Status = res.Status > ResultStatus.SuccessWithWarnings ? ResultStatus.SuccessWithWarnings : res.Status;
                     }
                     else
                     {
