@@ -6,6 +6,10 @@ using Lantedor.UnitCertificationTool.CertificationTestEngine;
 using Lantedor.UnitCertificationTool.Utils;
 using Lantedor.UnitCertificationTool.Utils.Configurable;
 using UnitStandIn;
+using Xunit;
+
+// The engine's options and the trace capture are program-wide: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Lantedor.UnitCertificationTool.Tests
 {
