@@ -52,7 +52,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine.Sections
                 tDifferences.AddRange(commonTests
                     .Select(test => new { test, otherTest = otherTestSuite.Tests.FirstOrDefault(t => t.Name.Equals(test.Name)) })
                     .Where(a => !a.test.Equals(a.otherTest))
-                    .Select(a => new Difference(a.otherTest, a.test)));
+                    .Select(a => new Difference(a.test, a.otherTest)));
 
             }
 

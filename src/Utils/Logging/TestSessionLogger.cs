@@ -162,7 +162,7 @@ namespace Lantedor.UnitCertificationTool.Utils.Logging
         {
             // Each details line begins with a tab, so that none reads as a separator or a field of the log.
             string indent = new string('\t', indentLvl + 1);
-            string[] lines = (message ?? "").TrimEnd('\r', '\n').Split(new[] { Environment.NewLine, "\n" }, StringSplitOptions.None);
+            string[] lines = (message ?? "").TrimEnd('\r', '\n').Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
             CurrentText.Append(indent + string.Join(Environment.NewLine + indent, lines));
         }
 
