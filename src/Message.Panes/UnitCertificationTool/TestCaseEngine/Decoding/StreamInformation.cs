@@ -75,7 +75,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine.Decoding
             }
             else if (Validators.AnalogResolutions.Contains(resolution.ToUpper()))
             {
-                m_analogResolution = resolution;
+                m_analogResolution = resolution.ToUpper();
             }
             else
             {
