@@ -47,6 +47,10 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
 				{
 					compositeStatus = ResultStatus.SuccessWithWarnings;
 				}
+				else
+				{
+					compositeStatus = ResultStatus.Failure;
+				}
 			}
 			// As the ResultStatus enum is ordered from failure to success,
 			// return the lowest value not in 1 or 2
