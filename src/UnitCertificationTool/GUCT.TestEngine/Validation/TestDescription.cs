@@ -192,8 +192,8 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
         /// <param name="config">The <see cref="TestSuiteConfiguration"/> of our unit</param>
         public void SetVisibilityFromConfiguration(Type suiteType, TestSuiteConfiguration config)
         {
-            bool supported = config?.SupportedTests.Contains(Order) == true;
-            bool unsupported = config?.UnsupportedTests.Contains(Order) == true;
+            bool supported = config?.SupportedTests?.Contains(Order) == true;
+            bool unsupported = config?.UnsupportedTests?.Contains(Order) == true;
 
             // Conflict between supported and unsupported flags
             if(supported && unsupported)
