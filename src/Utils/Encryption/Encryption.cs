@@ -58,7 +58,11 @@ namespace Lantedor.UnitCertificationTool.Utils.Encryption
             lock (m_rotations)
             {
                 UnregisterEntities(new List<Guid> { encoder });
-                m_rotations[encoder] = new Timer(_ => RotateKey(streams), null, 0, rotationDelaySeconds * 1000);
+                // The timer starts once it is in the table, which its callback checks.
+                Timer timer = null;
+                timer = new Timer(_ => RotateKey(timer, streams), null, Timeout.Infinite, Timeout.Infinite);
+                m_rotations[encoder] = timer;
+                timer.Change(0, rotationDelaySeconds * 1000);
             }
         }
 
@@ -73,11 +77,7 @@ namespace Lantedor.UnitCertificationTool.Utils.Encryption
                 {
                     if (m_rotations.TryGetValue(encoder, out Timer timer))
                     {
-                        using (var stopped = new ManualResetEvent(false))
-                        {
-                            timer.Dispose(stopped);
-                            stopped.WaitOne();
-                        }
+                        timer.Dispose();
                         m_rotations.Remove(encoder);
                     }
                 }
@@ -106,17 +106,28 @@ namespace Lantedor.UnitCertificationTool.Utils.Encryption
             }
         }
 
-        private void RotateKey(List<Guid> streams)
+        /// <summary>
+        /// Raises a new key, unless the timer was stopped: a callback already queued may still run after
+        /// Timer.Dispose (Mono does not wait for it), so the check is made under the lock that unregistering holds.
+        /// </summary>
+        private void RotateKey(Timer timer, List<Guid> streams)
         {
-            var key = new byte[KeySize];
-            using (var random = RandomNumberGenerator.Create())
+            lock (m_rotations)
             {
-                random.GetBytes(key);
-            }
-            var srtpKey = new GuctSrtpKey(key, (uint)Interlocked.Increment(ref m_lastMki));
-            foreach (Guid stream in streams)
-            {
-                EncryptionMasterKeyUpdated?.Invoke(this, stream, srtpKey);
+                if (!m_rotations.ContainsValue(timer))
+                {
+                    return;
+                }
+                var key = new byte[KeySize];
+                using (var random = RandomNumberGenerator.Create())
+                {
+                    random.GetBytes(key);
+                }
+                var srtpKey = new GuctSrtpKey(key, (uint)Interlocked.Increment(ref m_lastMki));
+                foreach (Guid stream in streams)
+                {
+                    EncryptionMasterKeyUpdated?.Invoke(this, stream, srtpKey);
+                }
             }
         }
     }
