@@ -23,9 +23,6 @@ namespace UnitStandIn
             { "Brand.ProdShortName", "Lantedor Q1615" },
         };
 
-        /// <summary>Number of requests answered so far.</summary>
-        public int RequestCount { get; private set; }
-
         /// <summary>Starts answering on 127.0.0.1 at the given port with the given credentials.</summary>
         public UnitServer(int port, string userName, string password)
         {
@@ -54,7 +51,6 @@ namespace UnitStandIn
 
         private void Answer(HttpListenerContext context)
         {
-            RequestCount++;
             HttpListenerResponse response = context.Response;
             string body = "";
             if (context.Request.Headers["Authorization"] != m_expectedAuthorization)
