@@ -108,7 +108,7 @@ namespace Lantedor.UnitCertificationTool.Tests
         public void AnalogNamesAndMjpegToleranceMatch()
         {
             foreach (var (name, size) in new[] { ("QCIF", "176x144"), ("cif", "352x240"), ("2CIF", "704x288"),
-                ("4CIF", "704x576"), ("D1", "720x480"), ("VGA", "640x480") })
+                ("4CIF", "704x576"), ("D1", "720x480"), ("ExtendedD1", "736x576"), ("VGA", "640x480") })
             {
                 var (status, text) = Validate(new StreamInformation("H264", size, 25), new StreamInformation("H264", name, 25));
                 Assert.Equal(ResultStatus.Success, status);
@@ -116,7 +116,8 @@ namespace Lantedor.UnitCertificationTool.Tests
             }
 
             Assert.False(Validators.AreResolutionMatching("CIF", "704x576", false));
-            Assert.True(Validators.AreResolutionMatching("EXTENDEDD1", "736x576", false));
+            Assert.DoesNotContain("resolution matches",
+                Validate(new StreamInformation("H264", "1280x720", 30), new StreamInformation("H264", "ExtendedD1", 30)).Item2);
             Assert.True(Validators.AreResolutionMatching("1200x900", "1192x908", true));
             Assert.False(Validators.AreResolutionMatching("1200x900", "1191x900", true));
             Assert.False(Validators.AreResolutionMatching("1200x900", "1192x908", false));

@@ -53,13 +53,19 @@ tMnBHgdC9AXAMDEwITAJBgUrDgMCGgUABBRBBfOddI63k/uomaSBfy5Nn21wvAQIbsZ3ZucgvrwCAggA
             {
                 TestEngine engine = m_unit.CreateEngine(UnitFixture.Parameters("Streaming.SrtpKeyRotationDelay", "1",
                     "General.EncryptionCertificateThumbprint", certificate.Thumbprint));
-                Guid encoder = Guid.NewGuid(), stream = Guid.NewGuid();
+                Guid encoder = Guid.NewGuid(), stream = Guid.NewGuid(), stream2 = Guid.NewGuid();
                 var keys = new BlockingCollection<(Guid Stream, GuctSrtpKey Key, int Ms)>();
                 int start = Environment.TickCount;
                 engine.EncryptionMasterKeyUpdated += (_, id, key) => keys.Add((id, key, Environment.TickCount));
                 engine.RegisterEncoderForEncryptionKeyRotation(encoder, stream);
                 var received = keys.GetConsumingEnumerable(new CancellationTokenSource(5000).Token).Take(3).ToArray();
+                // A second stream of the encoder: both streams go on rotating.
+                engine.RegisterEncoderForEncryptionKeyRotation(encoder, stream2);
+                var both = keys.GetConsumingEnumerable(new CancellationTokenSource(5000).Token).Take(4).ToArray();
                 engine.UnregisterEncodersForEncryptionKeyRotation(new List<Guid> { encoder });
+                Assert.Equal(new[] { stream, stream2, stream, stream2 }, both.Select(r => r.Stream));
+                Assert.Equal(2, both.Select(r => r.Key.Mki).Distinct().Count());
+                Assert.Same(both[3].Key, engine.GetEncryptionMasterKey(stream2, false));
 
                 Assert.InRange(received[0].Ms - start, 0, 500);
                 Assert.InRange(received[2].Ms - received[0].Ms, 1800, 3000);
@@ -67,7 +73,7 @@ tMnBHgdC9AXAMDEwITAJBgUrDgMCGgUABBRBBfOddI63k/uomaSBfy5Nn21wvAQIbsZ3ZucgvrwCAggA
                 Assert.Equal(3, received.Select(r => r.Key.Mki).Distinct().Count());
                 Assert.Equal(3, received.Select(r => Convert.ToBase64String(r.Key.Key)).Distinct().Count());
                 GuctSrtpKey plain = engine.GetEncryptionMasterKey(stream, false);
-                Assert.Same(received[2].Key, plain);
+                Assert.Same(both[2].Key, plain);
 
                 Assert.Equal(certificate.Thumbprint, engine.EncryptionCertificate.Thumbprint);
                 GuctSrtpKey encrypted = engine.GetEncryptionMasterKey(stream, true);

@@ -39,7 +39,7 @@ namespace Lantedor.UnitCertificationTool.Tests
             engine.TestSessionStarted += (s, e) => events.Add("session started");
             engine.TestSuiteStarted += (s, info) => events.Add("suite started " + info);
             engine.TestStarted += (s, info) => events.Add("test started");
-            engine.TestCompleted += (s, result) => events.Add("completed " + result.Name + " " + result.Status);
+            engine.TestCompleted += (s, result) => events.Add("completed " + result.Name + " " + result.Status + " " + result.Details);
             engine.TestSuiteCompleted += (s, info) => events.Add("suite completed " + info);
             engine.TestSessionEnded += (s, e) => events.Add("session ended");
             int progress = 0;
@@ -51,8 +51,8 @@ namespace Lantedor.UnitCertificationTool.Tests
             Assert.Equal(PingStatus.OK, engine.Statistics.PingStats.Status);
             Assert.Equal(new[]
             {
-                "session started", "suite started Connectivity", "test started", "completed Validate Connectivity Success",
-                "suite completed Connectivity", "suite started Second", "test started", "completed Passes Success",
+                "session started", "suite started Connectivity", "test started", "completed Validate Connectivity Success Communication established with unit at address 127.0.0.1",
+                "suite completed Connectivity", "suite started Second", "test started", "completed Passes Success ",
                 "suite completed Second", "session ended",
             }, events);
             Assert.True(progress > 0);
@@ -92,6 +92,7 @@ namespace Lantedor.UnitCertificationTool.Tests
                 Assert.Equal((1, 3, 1), (started, failures.Count, ended));
                 Assert.Equal(3, ping.Stats.Errors.Count);
                 Assert.Equal(ResultStatus.Failure, engine.LastTestResult.Status);
+                Assert.Equal("Communication Test Failed.\nInvalid IP Address or User/Pass.", engine.LastTestResult.Details);
                 Assert.Equal("Failure", LoggedTest(engine, "Connectivity", "Validate Connectivity").Status);
             }
         }

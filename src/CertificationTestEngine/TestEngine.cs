@@ -353,7 +353,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
 
         public void ProcessTestResults(AbsTestResult result, CancellationToken cancellationToken)
         {
-            result.Details = m_testDetails.ToString();
+            result.Details += m_testDetails.ToString();
             result.TelnetTrace = m_telnetTraces.ToString();
             m_testDetails.Clear();
             m_telnetTraces.Clear();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -37,6 +38,7 @@ namespace Lantedor.UnitCertificationTool.Utils.Encryption
         private const int KeySize = 30;
 
         private readonly Dictionary<Guid, Timer> m_rotations = new Dictionary<Guid, Timer>();
+        private readonly Dictionary<Guid, List<Guid>> m_streams = new Dictionary<Guid, List<Guid>>();
         private int m_lastMki;
 
         /// <summary>
@@ -57,7 +59,10 @@ namespace Lantedor.UnitCertificationTool.Utils.Encryption
         {
             lock (m_rotations)
             {
+                // The streams that the encoder registered before keep rotating with these.
+                streams = m_streams.TryGetValue(encoder, out List<Guid> registered) ? registered.Union(streams).ToList() : streams;
                 UnregisterEntities(new List<Guid> { encoder });
+                m_streams[encoder] = streams;
                 // The timer starts once it is in the table, which its callback checks.
                 Timer timer = null;
                 timer = new Timer(_ => RotateKey(timer, streams), null, Timeout.Infinite, Timeout.Infinite);
@@ -79,6 +84,7 @@ namespace Lantedor.UnitCertificationTool.Utils.Encryption
                     {
                         timer.Dispose();
                         m_rotations.Remove(encoder);
+                        m_streams.Remove(encoder);
                     }
                 }
             }

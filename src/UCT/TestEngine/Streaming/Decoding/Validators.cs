@@ -22,7 +22,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine.Decoding
         /// Analog resolutions list
         /// </summary>
         public static readonly List<string> AnalogResolutions = new List<string>()
-        { "QCIF", "CIF", "2CIF", "4CIF", "D1",  "VGA" };
+        { "QCIF", "CIF", "2CIF", "4CIF", "D1", "EXTENDEDD1", "VGA" };
 
         /// <summary>
         /// Validates StreamInformation according to the following set of rules:
