@@ -63,6 +63,17 @@ namespace Lantedor.UnitCertificationTool.Tests
             second.Invoke(new Action(button.PerformClick));
             Assert.True(ClosableMessagebox.Killed.WaitOne(0));
             Assert.True(Closed(second));
+
+            // Cancel clicked while another thread shows a new box
+            ClosableMessagebox.Show("Third", "Three");
+            Form third = Box();
+            var thirdButton = (Button)Field(third, "BtnCancel");
+            third.BeginInvoke(new Action(() => { Thread.Sleep(500); thirdButton.PerformClick(); }));
+            Thread.Sleep(100);
+            Assert.True(System.Threading.Tasks.Task.Run(() => ClosableMessagebox.Show("Fourth", "Four")).Wait(10000));
+            Assert.True(Closed(third));
+            Assert.Equal("Four", Field(Box(), "EventMessage").Text);
+            ClosableMessagebox.Kill();
         }
     }
 }

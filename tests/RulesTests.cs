@@ -204,6 +204,8 @@ namespace Lantedor.UnitCertificationTool.Tests
             Assert.Equal(S.NotSupported, result.Status);
 
             Assert.Equal("FAILURE: setup broke", TestCaseException.GetErrorMessage(new TestSuiteException(S.NotSupported, "setup broke"), result));
+            Assert.Equal(S.Failure, result.Status);
+            result.Status = S.Success;
 
             var unexpected = new InvalidOperationException("boom", new ArgumentException("bad"));
             Assert.Equal("FAILURE: Encountered unexpected exception: InvalidOperationException: boom" + Environment.NewLine + " ---> ArgumentException: bad",

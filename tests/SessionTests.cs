@@ -157,6 +157,13 @@ namespace Lantedor.UnitCertificationTool.Tests
             Assert.Equal("Scripted", analyzer.Suites.Single().SuiteName);
             Assert.Equal(1, analyzer.Summary.TestsStoppedCount);
             Assert.Contains("Tests Stopped", File.ReadAllText(engine.Logger.FilePath));
+
+            engine = m_unit.CreateEngine();
+            engine.AddTestSuite(new ScriptedSuite(engine) { TimesOutInTest = true });
+            engine.OrderTestSuites();
+            await engine.Run();
+            Assert.Equal(("Waits For Abort", "Scripted", ResultStatus.Failure), (engine.LastTestResult.Name, engine.LastTestResult.SuiteName, engine.LastTestResult.Status));
+            Assert.Contains("FAILURE: Encountered unexpected exception: TaskCanceledException", File.ReadAllText(engine.Logger.FilePath));
         }
 
         [Fact]

@@ -24,6 +24,8 @@ namespace Lantedor.UnitCertificationTool.Tests
 
         public bool AbortInTest { get; set; }
 
+        public bool TimesOutInTest { get; set; }
+
         public override async Task SetupAsync(CancellationToken cancellationToken)
         {
             HttpClient client = m_engine.GetHttpClient();
@@ -56,6 +58,10 @@ namespace Lantedor.UnitCertificationTool.Tests
             {
                 m_engine.Abort();
                 await Task.Delay(10000, cancellationToken);
+            }
+            if (TimesOutInTest)
+            {
+                await Task.Delay(10000, new CancellationTokenSource(10).Token);
             }
             return BuildTestResult();
         }

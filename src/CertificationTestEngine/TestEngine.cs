@@ -410,7 +410,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
         public async Task WaitAsync(CancellationToken cancellationToken, int nWaitSeconds, string message)
         {
             SetProgress(message + " for " + nWaitSeconds + " seconds", 0);
-            ProgressStep = 100 / nWaitSeconds;
+            ProgressStep = Math.Max(100 / Math.Max(nWaitSeconds, 1), 1);
 
             for (int i = 0; i != nWaitSeconds; ++i)
             {

@@ -116,7 +116,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine.Sections
                 return null;
             }
 
-            return rawText.Split(new[] { Utils.Logging.LoggerHelpers.FieldValueSeparator }, StringSplitOptions.RemoveEmptyEntries).Last();
+            return rawText.Split(new[] { Utils.Logging.LoggerHelpers.FieldValueSeparator }, StringSplitOptions.None).Last();
         }
     }
 

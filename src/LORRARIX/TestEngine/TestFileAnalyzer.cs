@@ -93,7 +93,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
 				// header, thus returning the original file. The problem is that the processing will encounter
 				// EOF before the end of the file which is usually ended by a line delimiter and thus will
 				// throw an exception for not being able to find it.
-				using var fileStream = new System.IO.FileStream(filePath, System.IO.FileMode.Open);
+				using var fileStream = new System.IO.FileStream(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 				using var gZipStream = new System.IO.Compression.GZipStream(fileStream, System.IO.Compression.CompressionMode.Decompress);
 				textContent = System.Text.Encoding.UTF8.GetString(gZipStream.ReadAllBytes());
 			}

@@ -298,13 +298,13 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
                             {
                                 result = await test(cancellationToken);
                             }
-                            catch (OperationCanceledException)
+                            catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
                             {
                             }
 
                             m_engine.SetProgress(testName + " Completed", 100);
                         }
-                        catch (OperationCanceledException)
+                        catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
                         {
                         }
                         catch (Exception e)

@@ -93,6 +93,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
 			else if (ex is LORRARIXException)
 			{
 				// Unhandled or expected LORRARIX exceptions related to unsupported operations
+				result.Status = ResultStatus.Failure;
 				return "FAILURE: " + ex.Message;
 			}
 

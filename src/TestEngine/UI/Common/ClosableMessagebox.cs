@@ -148,7 +148,9 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine.Common
 
         private void BtnCancelClick(object sender, EventArgs e)
         {
-            Kill();
+            // Closes this box without the static lock: a thread inside Show or Kill holds it while it waits on this UI thread.
+            Killed.Set();
+            Close();
         }
 
         private void ClosableMessagebox_Resize(object sender, EventArgs e)
