@@ -131,7 +131,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
       }
 
       int retryCount = 0;
-      if (result != null && result.Status == ResultStatus.Success && !m_engine.Config.GetBoolean("LORRARIX.SaveTracesOnSuccess"))
+      if (result != null && result.Status == ResultStatus.Success && !m_engine.Config.GetBoolean("GUCT.SaveTracesOnSuccess"))
       {
         do
         {

@@ -56,7 +56,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
     /// <summary>
     /// The unit did not answer the ping.
     /// </summary>
-    public class PingException : LORRARIXException
+    public class PingException : GUCTException
     {
         /// <summary>
         /// Constructor

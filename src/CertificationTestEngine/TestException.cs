@@ -8,7 +8,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
 	/// <summary>
 	///  Unit Certification Test Tool Base Exception
 	/// </summary>
-	public abstract class TestException : LORRARIXException
+	public abstract class TestException : GUCTException
 	{
 		/// <summary>
 		/// Constructor
@@ -90,9 +90,9 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
 				string description = GetLogEntryPrefix(result.Status).PadLeft(tex.LogPadding) + tex.Details;
 				return description;
 			}
-			else if (ex is LORRARIXException)
+			else if (ex is GUCTException)
 			{
-				// Unhandled or expected LORRARIX exceptions related to unsupported operations
+				// Unhandled or expected GUCT exceptions related to unsupported operations
 				result.Status = ResultStatus.Failure;
 				return "FAILURE: " + ex.Message;
 			}

@@ -377,7 +377,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
             }
 
             var sb = new StringBuilder();
-            if (e is LORRARIXException)
+            if (e is GUCTException)
             {
                 sb.AppendLine("FAILURE: " + e.Message);
             }

@@ -5,12 +5,12 @@ namespace Lantedor.UnitCertificationTool.Utils
     /// <summary>
     /// Base exception of the Lantedor Unit Certification Tool.
     /// </summary>
-    public class LORRARIXException : Exception
+    public class GUCTException : Exception
     {
         /// <summary>
         /// Constructor
         /// </summary>
-        public LORRARIXException(string message, Exception innerException = null) : base(message, innerException)
+        public GUCTException(string message, Exception innerException = null) : base(message, innerException)
         {
         }
     }
