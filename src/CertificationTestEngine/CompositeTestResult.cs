@@ -92,7 +92,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
       // return the lowest value not in 1 or 2
       else
       {
-        compositeStatus = ((int)result1 < (int)result2) ? result1 : result2;
+        compositeStatus = (result1 < result2) ? result1 : result2;
       }
 
       return compositeStatus;

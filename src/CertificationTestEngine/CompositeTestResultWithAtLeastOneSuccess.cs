@@ -43,7 +43,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
 			// Case 4 - Return SuccessWithWarning if the resulting status is a combination of both failure and success
 			else if (result1 == ResultStatus.Failure || result2 == ResultStatus.Failure)
 			{
-				if ((int)result1 >= (int)ResultStatus.SuccessWithWarnings || (int)result2 >= (int)ResultStatus.SuccessWithWarnings)
+				if (result1 >= ResultStatus.SuccessWithWarnings || result2 >= ResultStatus.SuccessWithWarnings)
 				{
 					compositeStatus = ResultStatus.SuccessWithWarnings;
 				}
@@ -56,7 +56,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
 			// return the lowest value not in 1 or 2
 			else
 			{
-				compositeStatus = ((int)result1 < (int)result2) ? result1 : result2;
+				compositeStatus = (result1 < result2) ? result1 : result2;
 			}
 
 			return compositeStatus;

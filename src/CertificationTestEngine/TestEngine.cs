@@ -62,7 +62,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
             {
                 if (Config != null)
                 {
-                    int options = ((AbstractConfigurableParameters)GlobalConfigurableParameters.GetInstance()).GetInt("Extension.HttpsOptions");
+                    int options = GlobalConfigurableParameters.GetInstance().GetInt("Extension.HttpsOptions");
                     const int allowSelfSignedCertificateFlag = 0x00000100;
                     return (options & allowSelfSignedCertificateFlag) != 0;
                 }
@@ -102,7 +102,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
 
         public TestStatistics Statistics { get; } = new TestStatistics();
 
-        public int OverallProgress => (int)((float)Statistics.GetCurrentTestNumber() / (float)GetNumberOfTests() * 100);
+        public int OverallProgress => (int)((float)Statistics.GetCurrentTestNumber() / GetNumberOfTests() * 100);
 
         public int ProgressStep { get; set; } = 25;
 

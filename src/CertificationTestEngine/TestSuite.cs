@@ -21,7 +21,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
     {
         #region properties
 
-        public delegate Task<AbsTestResult> Test(CancellationToken cancellToken);
+        public delegate Task<AbsTestResult> Test(CancellationToken cancellationToken);
 
         protected TestEngine m_engine; // Object containing all the engine components
         protected Test m_currentRunningTest;
@@ -187,13 +187,13 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine
 
                 m_engine.SetProgress("Setup", 0);
 
-                m_engine.ProgressPercentage = (int)(((float)0 / (float)1) * 100.0);
+                m_engine.ProgressPercentage = 0;
 
                 await BeforeSetupAsync(cancellationToken);
 
                 await SetupAsync(cancellationToken);
 
-                m_engine.ProgressPercentage = (int)(((float)1 / (float)1) * 100.0);
+                m_engine.ProgressPercentage = 100;
 
                 fSetupSuccess = true;
             }

@@ -62,7 +62,7 @@ namespace Lantedor.UnitCertificationTool.CertificationTestEngine.Decoding
                 if (streamValues.GetEncodingTypeString() != expectedStreamValues.GetEncodingTypeString())
                 {
                     testOutput.AppendLine("FAILURE: Codec does not match: expected: " +
-                                              expectedStreamValues.GetEncodingTypeString().ToString() +
+                                              expectedStreamValues.GetEncodingTypeString() +
                                               ". actual: " + streamValues.GetEncodingTypeString() + ".");
 
                     // Update validation result
